@@ -56,7 +56,7 @@ namespace CyberGrindBossWaves
         {
             // A death the game counts as a kill disables the fallback. A death flagged
             // dontCountAsKills leaves the fallback to complete the wave.
-            if (_enemy != null && !_eid.dontCountAsKills)
+            if (!_eid.dontCountAsKills)
             {
                 _countedNormally = true;
             }

@@ -98,6 +98,7 @@ namespace CyberGrindBossWaves.Tests
             ActivateNextWave anw = MonoSingleton<ActivateNextWave>.Instance;
             EnemyIdentifier[] bosses = Host.Bosses().Select(boss => boss.GetComponent<EnemyIdentifier>()).ToArray();
 
+            Object.Destroy(bosses[0].GetComponent<Enemy>());
             bosses[0].Death();
             Host.Wait(7f);
             Assert.Equal(1, anw.deadEnemies);
