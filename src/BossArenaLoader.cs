@@ -19,7 +19,7 @@ namespace CyberGrindBossWaves
         private static ArenaPattern _cachedPattern;
 
         public static string CustomArenaFilePath =>
-            System.IO.Path.Combine(Paths.ConfigPath, "CyberGrindBossWaves", "BossArena.cgp");
+            Path.Combine(Paths.ConfigPath, "CyberGrindBossWaves", "BossArena.cgp");
 
         public static void Initialize()
         {
@@ -50,11 +50,11 @@ namespace CyberGrindBossWaves
 
             string contentToParse = _rawContent;
 
-            if (System.IO.File.Exists(CustomArenaFilePath))
+            if (File.Exists(CustomArenaFilePath))
             {
                 try
                 {
-                    string customContent = System.IO.File.ReadAllText(CustomArenaFilePath, Encoding.UTF8);
+                    string customContent = File.ReadAllText(CustomArenaFilePath, Encoding.UTF8);
                     // A blank or whitespace-only override file falls back to the embedded text
                     // rather than producing an empty layout.
                     if (!string.IsNullOrWhiteSpace(customContent))

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Addressables = UnityEngine.AddressableAssets.Addressables;
-using AccessTools = HarmonyLib.AccessTools;
-using Resources = UnityEngine.Resources;
+using HarmonyLib;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace CyberGrindBossWaves
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using BepInEx.Logging;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace CyberGrindBossWaves
 {
